@@ -78,7 +78,7 @@ namespace GeneXus.Programs {
          objpract_actualizar_actividad.AV10MSGERROR = "" ;
          objpract_actualizar_actividad.context.SetSubmitInitialConfig(context);
          objpract_actualizar_actividad.initialize();
-         System.Threading.ThreadPool.QueueUserWorkItem(PropagateCulture(new System.Threading.WaitCallback( executePrivateCatch )),(Object)(objpract_actualizar_actividad));
+         System.Threading.ThreadPool.QueueUserWorkItem(PropagateCulture(new System.Threading.WaitCallback( executePrivateCatch )),objpract_actualizar_actividad);
          aP4_CODERROR=this.AV9CODERROR;
          aP5_MSGERROR=this.AV10MSGERROR;
       }
@@ -206,8 +206,8 @@ namespace GeneXus.Programs {
          A163ActEventId = "";
          A221CActFchIni = DateTime.MinValue;
          A38ActFch = DateTime.MinValue;
-         A39ActHorIni = (DateTime)(DateTime.MinValue);
-         A40ActHorFin = (DateTime)(DateTime.MinValue);
+         A39ActHorIni = DateTime.MinValue;
+         A40ActHorFin = DateTime.MinValue;
          A224CActFchRepr = DateTime.MinValue;
          A219CActFchFin = DateTime.MinValue;
          A223CActFchLim = DateTime.MinValue;

@@ -58,7 +58,7 @@ namespace GeneXus.Programs {
          objpract_guardar_auditoria.AV6AActDes = aP4_AActDes;
          objpract_guardar_auditoria.context.SetSubmitInitialConfig(context);
          objpract_guardar_auditoria.initialize();
-         System.Threading.ThreadPool.QueueUserWorkItem(PropagateCulture(new System.Threading.WaitCallback( executePrivateCatch )),(Object)(objpract_guardar_auditoria));
+         System.Threading.ThreadPool.QueueUserWorkItem(PropagateCulture(new System.Threading.WaitCallback( executePrivateCatch )),objpract_guardar_auditoria);
       }
 
       private void executePrivateCatch( object stateInfo )
@@ -76,7 +76,7 @@ namespace GeneXus.Programs {
 
       void executePrivate( )
       {
-         this.args = new Object[] {(string)AV2AActUsu,(string)AV3AActUsuNom,(string)AV4AActPgmNom,(string)AV5AActPgmDes,(string)AV6AActDes} ;
+         this.args = new Object[] {AV2AActUsu,AV3AActUsuNom,AV4AActPgmNom,AV5AActPgmDes,AV6AActDes} ;
          GeneXus.Metadata.ClassLoader.Execute("apract_guardar_auditoria","GeneXus.Programs","apract_guardar_auditoria", new Object[] {context}, "execute", this.args);
          cleanup();
       }

@@ -76,8 +76,8 @@ namespace GeneXus.Programs {
       {
          P001Y2_A39ActHorIni = new DateTime[] {DateTime.MinValue} ;
          P001Y2_A40ActHorFin = new DateTime[] {DateTime.MinValue} ;
-         A39ActHorIni = (DateTime)(DateTime.MinValue);
-         A40ActHorFin = (DateTime)(DateTime.MinValue);
+         A39ActHorIni = DateTime.MinValue;
+         A40ActHorFin = DateTime.MinValue;
          pr_default = new DataStoreProvider(context, new pract_validar_horario__default(),
             new Object[][] {
                 new Object[] {
