@@ -122,12 +122,6 @@ namespace GeneXus.Programs {
                A219CActFchFin = P001Z2_A219CActFchFin[0];
                n219CActFchFin = P001Z2_n219CActFchFin[0];
                A33ActNro = P001Z2_A33ActNro[0];
-               A221CActFchIni = P001Z2_A221CActFchIni[0];
-               n221CActFchIni = P001Z2_n221CActFchIni[0];
-               A224CActFchRepr = P001Z2_A224CActFchRepr[0];
-               n224CActFchRepr = P001Z2_n224CActFchRepr[0];
-               A219CActFchFin = P001Z2_A219CActFchFin[0];
-               n219CActFchFin = P001Z2_n219CActFchFin[0];
                if ( DateTime.MinValue == A224CActFchRepr )
                {
                   A223CActFchLim = A219CActFchFin;
@@ -225,8 +219,6 @@ namespace GeneXus.Programs {
                }
             }
          );
-         AV24Pgmdesc = "Actualizar Actividad";
-         AV23Pgmname = "PRACT_ACTUALIZAR_ACTIVIDAD";
          AV24Pgmdesc = "Actualizar Actividad";
          AV23Pgmname = "PRACT_ACTUALIZAR_ACTIVIDAD";
          context.Gx_err = 0;
