@@ -53,8 +53,7 @@ namespace GeneXus.Programs {
                {
                   AV14CODERROR = 1;
                   AV13MSGERROR = "El horario se cruza con otra actividad desde " + StringUtil.Trim( context.localUtil.TToC( A39ActHorIni, 0, 5, 0, 3, "/", ":", " ")) + " hasta " + StringUtil.Trim( context.localUtil.TToC( A40ActHorFin, 0, 5, 0, 3, "/", ":", " "));
-                  /* Exit For each command. Update data (if necessary), close cursors & exit. */
-                  if (true) break;
+                  break;
                }
                pr_default.readNext(0);
             }

@@ -152,10 +152,10 @@ namespace GeneXus.Data.NTier
 
       public void execute(int cursor, object[] parms)
       {
-         var def = (Cursor)cursors[cursor];
-         var fields = open[cursor] = new GxFields(((GxDataStore)context.GetDataStore("Default")).CreateCommand(def.Def.Stmt), def.Def.Parms);
+         var current = (Cursor)cursors[cursor];
+         var fields = open[cursor] = new GxFields(((GxDataStore)context.GetDataStore("Default")).CreateCommand(current.Def.Stmt), current.Def.Parms);
          helper.setParameters(cursor, fields, parms);
-         def.Run(fields);
+         current.Run(fields);
          status[cursor] = 0;
          if (fields.Reader != null) readNext(cursor);
       }
