@@ -182,7 +182,6 @@ namespace GeneXus.Programs {
       {
          AV15ActRegUseCod = "";
          AV16WEBSESSION = context.GetSession();
-         scmdbuf = "";
          P001Z2_A1CActCod = new string[] {""} ;
          P001Z2_A163ActEventId = new string[] {""} ;
          P001Z2_n163ActEventId = new bool[] {false} ;
@@ -227,7 +226,6 @@ namespace GeneXus.Programs {
       private short GXt_int1 ;
       private int AV9CODERROR ;
       private int A33ActNro ;
-      private string scmdbuf ;
       private string A1CActCod ;
       private string AV23Pgmname ;
       private string AV24Pgmdesc ;
@@ -268,7 +266,6 @@ namespace GeneXus.Programs {
       private DateTime[] P001Z2_A219CActFchFin ;
       private bool[] P001Z2_n219CActFchFin ;
       private int[] P001Z2_A33ActNro ;
-      private int aP4_CODERROR ;
       private string aP5_MSGERROR ;
    }
 
